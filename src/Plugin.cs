@@ -13,8 +13,8 @@ namespace MeteorsWeather;
 public class Plugin : BaseUnityPlugin
 {
     public const string Id = "net.prinera.MeteorsWeather";
-    public static string Name => "Meteor Showers as a Weather";
-    public static string Version => "1.0.0";
+    public const string Name = "Meteor Showers as a Weather";
+    public const string Version = "1.0.0";
 
     private readonly Harmony _harmony = new Harmony(Id);
 
@@ -33,6 +33,16 @@ public class Plugin : BaseUnityPlugin
         PatchNetcodeMethods();
 
         Logger.LogInfo($"Plugin {Name} is loaded!");
+    }
+
+    internal static void LogInfo(string message)
+    {
+        if (MeteorWeathersConfig.LoggingLevel.Value >= MeteorWeathersConfig.LoggingLevels.Info) Logger.LogInfo(message);
+    }
+
+    internal static void LogDebug(string message)
+    {
+        if (MeteorWeathersConfig.LoggingLevel.Value >= MeteorWeathersConfig.LoggingLevels.Debug) Logger.LogDebug(message);
     }
     
     private void PatchNetcodeMethods()
