@@ -253,7 +253,7 @@ public class MeteorInstance : IDisposable
             particleSystem.transform.localScale = LandingExplosionPrefab.transform.localScale * .12f;
         }
 
-        var explosionPosition = GameNetworkManager.Instance.localPlayerController.transform.position;
+        var playerPosition = GameNetworkManager.Instance.localPlayerController.transform.position;
 
         var highMagnitude = Scale > 36.666668f;
         var distance = Vector3.Distance(GameNetworkManager.Instance.localPlayerController.transform.position, LandingPosition);
@@ -264,12 +264,12 @@ public class MeteorInstance : IDisposable
         if (distance < Mathf.Max(Scale * 1.5f, 35) || highMagnitude && distance < Mathf.Max(Scale * 2f, 90))
         {
             HUDManager.Instance.ShakeCamera(ScreenShakeType.VeryStrong);
-            GameNetworkManager.Instance.localPlayerController.externalForceAutoFade += Vector3.Normalize(explosionPosition - (LandingPosition - Vector3.up * 25)) * 110 / distance;
+            GameNetworkManager.Instance.localPlayerController.externalForceAutoFade += Vector3.Normalize(playerPosition - (LandingPosition - Vector3.up * 25)) * 110 / distance;
         }
         else if (distance < Mathf.Max(Scale * 2f, 60) || highMagnitude && distance < Mathf.Max(Scale * 2.5f, 150))
         {
             HUDManager.Instance.ShakeCamera(ScreenShakeType.Long);
-            GameNetworkManager.Instance.localPlayerController.externalForceAutoFade += Vector3.Normalize(explosionPosition - (LandingPosition - Vector3.up * 20)) * 85 / distance;
+            GameNetworkManager.Instance.localPlayerController.externalForceAutoFade += Vector3.Normalize(playerPosition - (LandingPosition - Vector3.up * 20)) * 85 / distance;
         }
         
         yield return _waitForSeconds0_6;
