@@ -90,7 +90,6 @@ public class MeteorInstance : IDisposable
     
     private void UpdateFar(float travelProgress)
     {
-        var deltaTime = Time.deltaTime;
         var ray = SkyRay;
         
         if (!_wasFarPreviously)
@@ -107,7 +106,7 @@ public class MeteorInstance : IDisposable
         
         var targetPosition = Vector3.Lerp(ray.GetPoint(StartingHeightInSky), ray.GetPoint(150), travelProgress);
             
-        MeteorPrefab.transform.position = Vector3.Lerp(MeteorPrefab.transform.position, targetPosition, 5 * deltaTime);
+        MeteorPrefab.transform.position = Vector3.Lerp(MeteorPrefab.transform.position, targetPosition, 5 * Time.deltaTime);
             
         if (DistantSpritePrefab.activeSelf)
         {   
